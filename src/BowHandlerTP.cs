@@ -13,7 +13,6 @@ using System.IO;
 using Agents;
 using BepInEx;
 using BepInEx.Unity.IL2CPP;
-using BepInEx.Unity.IL2CPP.Utils;
 using BepInEx.Unity.IL2CPP.Utils.Collections;
 using GTFO.API;
 using Gear;

@@ -1,10 +1,8 @@
 using HarmonyLib;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Playables;
 using BepInEx;
 using BepInEx.Unity.IL2CPP;
-using BepInEx.Unity.IL2CPP.Utils;
 using BepInEx.Unity.IL2CPP.Utils.Collections;
 using Gear;
 using Enemies;
@@ -196,7 +194,7 @@ namespace RecurveBow
                     return true;
                 }
 
-                GTFO.API.NetworkAPI.InvokeEvent<Plugin.BowNetInfo>("BowNetInfo", new Plugin.BowNetInfo(5u, SNetwork.SNet.LocalPlayer.Session.playerSlotIndex, handler1.inbackabs), SNetwork.SNet_ChannelType.SteamP2PNormal);
+                GTFO.API.NetworkAPI.InvokeEvent<Plugin.BowNetInfo>("BowNetInfo", new Plugin.BowNetInfo(5, SNetwork.SNet.LocalPlayer.Session.playerSlotIndex, handler1.inbackabs), SNetwork.SNet_ChannelType.SteamP2PNormal);
                 
                 
                 handler1.clipabs = 0;

@@ -6,7 +6,6 @@ using GameData;
 using Gear;
 using GTFO.API;
 using HarmonyLib;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.Injection;
 using Localization;
 using Player;
@@ -19,7 +18,6 @@ using UnityEngine.SceneManagement;
 using HideFlags = UnityEngine.HideFlags;
 using Transform = UnityEngine.Transform;
 using System.Diagnostics.CodeAnalysis;
-using AK;
 using SNetwork;
 using Agents;
 
@@ -347,7 +345,7 @@ public class Plugin : BasePlugin
             {
                 slot2b.StartReload();
             }
-            if (netInfo.FUNC == 2)
+            if (netInfo.FUNC == 3)
             {
                 slot2b.StartAim();
             }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Enemies;
-using Gear;
 using GTFO.API;
 using RecurveBow;
 using UnityEngine;
@@ -27,15 +26,19 @@ static class Bow
 
     public static void Fresh()
     {
-        foreach (var weapon in new ItemEquippable[] { Host.Fp, Host.Tp }.Where(w => w != null))
-            Object.Destroy(weapon.gameObject);
+        InputMapper.held.Clear();
+        // Lets a reload of the last bow finish, and its packets arrive, before it goes.
+        Frame.Run(60);
+        if (Host.Fp != null)
+        {
+            Object.Destroy(Host.Fp.gameObject);
+            Frame.Run(2);
+            Object.Destroy(Host.Tp.gameObject);
+        }
         foreach (var enemy in Object.FindObjectsOfType<EnemyAgent>())
             Object.Destroy(enemy.gameObject);
         foreach (var arrow in Object.FindObjectsOfType<ArrowHandler>())
             Object.Destroy(arrow.gameObject);
-        InputMapper.held.Clear();
-        // Lets a reload of the last bow finish before the new one is equipped.
-        Frame.Run(60);
         Host.Equip();
     }
 

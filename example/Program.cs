@@ -1,9 +1,7 @@
 // The start: plays the host's part for the plug-in, then prints what came of it.
 using System.Linq;
-using GameData;
 using GTFO.API;
 using Player;
-using RecurveBow;
 using UnityEngine;
 
 Host.Setup();

@@ -60,7 +60,7 @@ public static class Host
         holder.transform.AddChildGameObject("RightIndex1").transform.localPosition = new Vector3(0.2f, -0.2f, 0.3f);
         var eyes = Player.transform.AddChildGameObject("Camera");
         eyes.transform.localPosition = new Vector3(0, 1.6f, 0);
-        Camera.current = eyes.AddComponent<Camera>();
+        Camera.main = Camera.current = eyes.AddComponent<Camera>();
         PlayerManager.PlayerAgentsInLevel.Add(Player);
     }
 

@@ -40,9 +40,9 @@ namespace RecurveBow
 
         private float shoveTime;
 
-        public GameObject arrow = new GameObject();
+        public GameObject arrow;
 
-        public GameObject handarrow = new GameObject();
+        public GameObject handarrow;
 
         public bool arrowshouldfire = false;
 
@@ -105,7 +105,7 @@ namespace RecurveBow
             weapon.StopAnimationSequenceCoroutine();
 
             origfov = CellSettingsManager.SettingsData.Video.Fov.Value;
-            string texturepath = Path.Combine(Paths.ConfigPath, "recurvebowcamo.png");
+            string texturepath = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
             if (File.Exists(texturepath))
             {
                 weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", bowpic2);

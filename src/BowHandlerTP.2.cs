@@ -36,11 +36,11 @@ internal class BowHandlerTP : MonoBehaviour
     public bool chargearrowrunning;
     public bool shoverunning = false;
 
-    public GameObject arrow = new GameObject();
+    public GameObject arrow;
 
-    public GameObject knife = new GameObject();
+    public GameObject knife;
 
-    public GameObject handarrow = new GameObject();
+    public GameObject handarrow;
 
     public Transform lefthand;
 
@@ -170,7 +170,7 @@ internal class BowHandlerTP : MonoBehaviour
         ((ItemEquippable)this.weapon).GearPartHolder.SightPart.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
         ((Behaviour)((Component)this.weapon).GetComponentInChildren<Animator>()).enabled = false;
         ((ItemEquippable)this.weapon).StopAnimationSequenceCoroutine();
-        string text = Path.Combine(Paths.ConfigPath, "recurvebowcamo.png");
+        string text = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
         if (File.Exists(text))
         {
             ((Renderer)((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>()).sharedMaterial.SetTexture("_MainTex", (Texture)(object)bowpic2);
@@ -362,23 +362,26 @@ internal class BowHandlerTP : MonoBehaviour
         float starttime = Time.time;
         bool animdone = false;
         this.prevstate = eMeleeWeaponState.Idle;
-        if (progress < 1f)
+        while (!animdone)
         {
-            progress = (Time.time - starttime) * 4f;
+            if (progress < 1f)
+            {
+                progress = (Time.time - starttime) * 4f;
+            }
+            if (!animdone && progress >= 1f)
+            {
+                animdone = true;
+                progress = 0.99999f;
+            }
+            if (progress < 1f)
+            {
+                ((Component)weapon).transform.localPosition = Vector3.Lerp(origpos, new Vector3(0.06f, 0.0f, 0.63f), progress);
+                ((Component)weapon).transform.localEulerAngles = Vector3.Lerp(origrot, new Vector3(353f, 355f, 335f), progress);
+                ((Item)weapon).LeftHandGripTrans.localPosition = Vector3.Lerp(origposlh, new Vector3(0.22f, 0.145f, -0.37f), progress);
+                ((Item)weapon).LeftHandGripTrans.localEulerAngles = Vector3.Lerp(originrotlh, new Vector3(24f, 92f, 333f), progress);
+            }
+            yield return null;
         }
-        if (!animdone && progress >= 1f)
-        {
-            animdone = true;
-            progress = 0.99999f;
-        }
-        if (progress < 1f)
-        {
-            ((Component)weapon).transform.localPosition = Vector3.Lerp(origpos, new Vector3(0.06f, 0.0f, 0.63f), progress);
-            ((Component)weapon).transform.localEulerAngles = Vector3.Lerp(origrot, new Vector3(353f, 355f, 335f), progress);
-            ((Item)weapon).LeftHandGripTrans.localPosition = Vector3.Lerp(origposlh, new Vector3(0.22f, 0.145f, -0.37f), progress);
-            ((Item)weapon).LeftHandGripTrans.localEulerAngles = Vector3.Lerp(originrotlh, new Vector3(24f, 92f, 333f), progress);
-        }
-        yield return null;
     }
     public IEnumerator AnimShove()
     {
@@ -425,25 +428,28 @@ internal class BowHandlerTP : MonoBehaviour
         float progress = 0f;
         Vector3 origposrh = ((Item)weapon).RightHandGripTrans.localPosition;
         Vector3 origrotrh = ((Item)weapon).RightHandGripTrans.localEulerAngles;
-        Vector3 arrowpos = ((Item)weapon).RightHandGripTrans.localPosition;
+        Vector3 arrowpos = this.arrow.transform.localPosition;
         float starttime = Time.time;
         bool animdone = false;
         this.prevstate = eMeleeWeaponState.Idle;
-        if (progress < 1f)
+        while (!animdone)
         {
-            progress = (Time.time - starttime) * 4f;
+            if (progress < 1f)
+            {
+                progress = (Time.time - starttime) * 4f;
+            }
+            if (!animdone && progress >= 1f)
+            {
+                animdone = true;
+                progress = 0.99999f;
+            }
+            if (progress < 1f)
+            {
+                ((Item)weapon).RightHandGripTrans.localPosition = Vector3.Lerp(origposrh, new Vector3(0.04f, 0.1f, -0.63f), progress);
+                arrow.transform.localPosition = Vector3.Lerp(arrowpos, new Vector3(-0.03f, 0.03f, -0.39f), progress);
+            }
+            yield return null;
         }
-        if (!animdone && progress >= 1f)
-        {
-            animdone = true;
-            progress = 0.99999f;
-        }
-        if (progress < 1f)
-        {
-            ((Item)weapon).RightHandGripTrans.localPosition = Vector3.Lerp(origposrh, new Vector3(0.04f, 0.1f, -0.63f), progress);
-            arrow.transform.localPosition = Vector3.Lerp(arrowpos, new Vector3(-0.03f, 0.03f, -0.39f), progress);
-        }
-        yield return null;
     }
     public IEnumerator AnimReload()
     {

@@ -39,6 +39,11 @@ namespace RecurveBow
         /// Time BeginGame ran; Update does nothing for the first two seconds after it.
         /// </summary>
         private float begintime;
+        /// <summary>
+        /// Time the patched Update last looked at this bow; it puts it back in its rest pose at most
+        /// once a second.
+        /// </summary>
+        public float lastupdate;
         public bool arrowloaded;
         /// <summary>
         /// Follows clipabs in Update: true when one arrow is nocked, false when none; AnimReload
@@ -51,9 +56,9 @@ namespace RecurveBow
         /// a blank 512 by 512 texture and is still applied to the quiver.
         /// </summary>
         Texture2D bowpic2 = new(512, 512);
-        public GameObject arrow = new();
-        public GameObject knife = new();
-        public GameObject handarrow= new();
+        public GameObject arrow;
+        public GameObject knife;
+        public GameObject handarrow;
         private eMeleeWeaponState prevstate;
         public bool animneedsbreak;
         public bool animrunning;
@@ -235,10 +240,8 @@ namespace RecurveBow
             // animations from overwriting the poses set by this class.
             weapon.GetComponentInChildren<Animator>().enabled = false;
             weapon.StopAnimationSequenceCoroutine();
-            // This checks the config folder itself, not the Assets path used in Awake, so the
-            // handle gets the texture only when a copy of the image also sits directly in the
-            // config folder.
-            string bowTexturePath = Path.Combine(BepInEx.Paths.ConfigPath, "recurvebowcamo.png");
+            // The handle gets the texture that Awake loaded when the image is in the Assets folder.
+            string bowTexturePath = Path.Combine(BepInEx.Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
             if (File.Exists(bowTexturePath))
             {
                 weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", bowpic2);
@@ -508,9 +511,8 @@ namespace RecurveBow
             var animcomplete = false;
             prevstate = eMeleeWeaponState.Position1;
 
-            // On the frame progress reaches 1, animcomplete is set and no further move is applied,
-            // so the last pose is the previous frame's, for example progress about 0.93 at 60
-            // frames a second.
+            // On the frame progress reaches 1, animcomplete is set and progress is held just under
+            // 1 for one last move, so the bow ends on the aim pose.
             while (aimrunning)
             {
                 // Process animation progress
@@ -518,7 +520,7 @@ namespace RecurveBow
                 // Check for early break
                 if (animcomplete == false && progress >= 1.0f) { animcomplete = true; progress = 0.99999f; }
                 // Animate this step, interpolating all transforms between their extents
-                if (progress < 1.0f && animcomplete == false)
+                if (progress < 1.0f)
                 {
                     // Animate the bow back towards the aiming reticle
                     weapon.transform.localPosition = Vector3.Lerp(maorigpos, new Vector3(0.06f, 0f, 0.63f), progress);
@@ -589,9 +591,7 @@ namespace RecurveBow
             float progress = 0;
             var origpos = weapon.RightHandGripTrans.localPosition;
             var origeul = weapon.RightHandGripTrans.localEulerAngles;
-            // The arrow's starting value is read from the right hand grip's local position, not
-            // from the arrow, and is applied in the arrow's own parent space.
-            var arroworigpos = weapon.RightHandGripTrans.localPosition;
+            var arroworigpos = arrow.transform.localPosition;
             float timerun = UnityEngine.Time.time;
             var animcomplete = false;
             while (animcomplete == false)

@@ -12,8 +12,6 @@ namespace RecurveBow
     [HarmonyPatch]
     class BowPatches : MonoBehaviour
     {
-        private static float lastupdate;
-
         [HarmonyPatch(typeof(Gear.MeleeWeaponFirstPerson), "OnWield")]
         [HarmonyPrefix]
         private static bool PrefixOnWield(MeleeWeaponFirstPerson __instance)
@@ -64,16 +62,16 @@ namespace RecurveBow
             
             if (__instance.ItemDataBlock.name == "GEAR_RecurveBow")
             {
-                if (Time.time - lastupdate > 1.0f)
-                {
-                    BowHandlerTP bowhandler = __instance.GetComponent<BowHandlerTP>();
+                BowHandlerTP bowhandler = __instance.GetComponent<BowHandlerTP>();
 
+                if (Time.time - bowhandler.lastupdate > 1.0f)
+                {
                     if (bowhandler.aimrunning == false && bowhandler.reloadrunning == false)
                     {
                         bowhandler.OnWield();
                     }
                     
-                    lastupdate = Time.time;
+                    bowhandler.lastupdate = Time.time;
                 }
 
                 return false;
@@ -205,7 +203,11 @@ namespace RecurveBow
                 RaycastHit hit;
                 
 
-                Physics.Raycast(Camera.current.ScreenPointToRay(Input.mousePosition), out hit);
+                Ray ray = (Camera.current ?? Camera.main).ScreenPointToRay(Input.mousePosition);
+                if (!Physics.Raycast(ray, out hit))
+                {
+                    hit.point = ray.origin + ray.direction * 1000f;
+                }
 
                 float speed = Mathf.Min((__instance.m_elapsed / __instance.m_weapon.MeleeAnimationData.MaxDamageChargeTime), 1f);
 

@@ -242,6 +242,7 @@ namespace RecurveBow {
                         UnityEngine.Object.Destroy(arrowinfo[agentpl][netInfo.ARROWINDEX].arrowtip);
                         UnityEngine.Object.Destroy(arrowinfo[agentpl][netInfo.ARROWINDEX].arrow);
                         UnityEngine.Object.Destroy(arrowinfo[agentpl][netInfo.ARROWINDEX].gameObject);
+                        arrows.Remove(netInfo.ARROWINDEX);
                     }
                 }
             }
@@ -351,13 +352,13 @@ namespace RecurveBow {
                 meleeanimdatablock.AutoAttackTime = 15f;
                 meleeanimdatablock.AutoAttackWarningTime = 14.5f;
                 meleeanimdatablock.FPIdleAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Idle"};
-                meleeanimdatablock.FPSettleAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Settle"};
+                meleeanimdatablock.FPSettleAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_settle"};
                 meleeanimdatablock.FPWalkAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Walk"};
                 meleeanimdatablock.FPRunAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name=""};
                 meleeanimdatablock.FPJumpAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name="sledgehammer_jump"};
                 meleeanimdatablock.FPLandAnim = new MeleeAnimationSetDataBlock.AnimHash(){Name="sledgehammer_land"};
-                meleeanimdatablock.FPChargeCancelAnimRight = new MeleeAnimationSetDataBlock.AnimHash(){Name="bow_chargeup_cancel"};
-                meleeanimdatablock.FPChargeCancelAnimLeft = new MeleeAnimationSetDataBlock.AnimHash(){Name="bow_chargeup2_cancel"};
+                meleeanimdatablock.FPChargeCancelAnimRight = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_chargeup_cancel"};
+                meleeanimdatablock.FPChargeCancelAnimLeft = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_chargeup2_cancel"};
                 meleeanimdatablock.FPAttackMissRight = new MeleeAnimationSetDataBlock.MeleeAttackData(){AttackLengthTime = 1f, AttackHitTime = 0.166666672f, DamageStartTime = 0.1f, DamageEndTime = 0.266666681f, AttackCamFwdHitTime = 0.166666672f, ComboEarlyTime = 0.5f, Side = eMeleeAttackSide.AttackRight, Anim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Hit"}, AnimBlendIn = 0f, AttackLengthFrameTime = 30f, AttackHitFrameTime = 5f, DamageStartFrameTime = 3f, DamageEndFrameTime = 8f, AttackCamFwdHitFrameTime = 5f, ComboEarlyFrameTime = 15f};
                 meleeanimdatablock.FPAttackMissLeft = new MeleeAnimationSetDataBlock.MeleeAttackData(){AttackLengthTime = 1f, AttackHitTime = 0.166666672f, DamageStartTime = 0.1f, DamageEndTime = 0.266666681f, AttackCamFwdHitTime = 0.166666672f, ComboEarlyTime = 0.5f, Side = eMeleeAttackSide.AttackLeft, Anim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Hit"}, AnimBlendIn = 0f, AttackLengthFrameTime = 30f, AttackHitFrameTime = 5f, DamageStartFrameTime = 3f, DamageEndFrameTime = 8f, AttackCamFwdHitFrameTime = 5f, ComboEarlyFrameTime = 15f};
                 meleeanimdatablock.FPAttackHitRight = new MeleeAnimationSetDataBlock.MeleeAttackData(){AttackLengthTime = 1f, AttackHitTime = 0.166666672f, DamageStartTime = 0f, DamageEndTime = 0f, AttackCamFwdHitTime = 0f, ComboEarlyTime = 0.3f, Side = eMeleeAttackSide.AttackRight, Anim = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Hit"}, AnimBlendIn = 0f, AttackLengthFrameTime = 30f, AttackHitFrameTime = 5f, DamageStartFrameTime = 0f, DamageEndFrameTime = 0f, AttackCamFwdHitFrameTime = 0f, ComboEarlyFrameTime = 9f};
@@ -369,12 +370,12 @@ namespace RecurveBow {
                 meleeanimdatablock.FPAttackChargeUpReleaseLeft = new MeleeAnimationSetDataBlock.MeleeAttackData() { AttackLengthTime = 1f, AttackHitTime = 0.166666672f, DamageStartTime = 0f, DamageEndTime = 0.366666675f, AttackCamFwdHitTime = 0.166666672f, ComboEarlyTime = 0.3f, Side = eMeleeAttackSide.AttackLeft, Anim = new MeleeAnimationSetDataBlock.AnimHash() { Name = "Bow_ChargeupRelease" }, AttackLengthFrameTime = 30f, AttackHitFrameTime = 5f, DamageEndFrameTime = 11f, AttackCamFwdHitFrameTime = 5f, ComboEarlyFrameTime = 9f };
                 meleeanimdatablock.FPAttackChargeUpHitRight = new MeleeAnimationSetDataBlock.MeleeAttackData() { AttackLengthTime = 1f, AttackHitTime = 0.133333340f, DamageStartTime = 0.1f, DamageEndTime = 0.466666669f, AttackCamFwdHitTime = 0.166666672f, ComboEarlyTime = 0.3f, Side = eMeleeAttackSide.AttackRight, Anim = new MeleeAnimationSetDataBlock.AnimHash() { Name = "Bow_ChargeupRelease" }, AttackLengthFrameTime = 30f, AttackHitFrameTime = 4f, DamageStartFrameTime = 3f, DamageEndFrameTime = 14f, AttackCamFwdHitFrameTime = 5f, ComboEarlyFrameTime = 9f };
                 meleeanimdatablock.FPAttackChargeUpHitLeft = new MeleeAnimationSetDataBlock.MeleeAttackData() { AttackLengthTime = 1f, AttackHitTime = 0.133333340f, DamageStartTime = 0.1f, DamageEndTime = 0.466666669f, AttackCamFwdHitTime = 0.166666672f, ComboEarlyTime = 0.3f, Side = eMeleeAttackSide.AttackLeft, Anim = new MeleeAnimationSetDataBlock.AnimHash() { Name = "Bow_ChargeupRelease" }, AttackLengthFrameTime = 30f, AttackHitFrameTime = 4f, DamageStartFrameTime = 3f, DamageEndFrameTime = 14f, AttackCamFwdHitFrameTime = 5f, ComboEarlyFrameTime = 9f };
-                meleeanimdatablock.TPAnimHashIdle = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_idle"};
+                meleeanimdatablock.TPAnimHashIdle = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Idle"};
                 meleeanimdatablock.TPAnimHashIdleCrouch = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Idle_crouch"};
                 meleeanimdatablock.TPAnimHashAttackLeft = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_SwingLeft"};
                 meleeanimdatablock.TPAnimHashAttackLeftCrouch = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_SwingLeft_crouch"};
                 meleeanimdatablock.TPAnimHashAttackLeftCharge = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Charge_Left_Start"};
-                meleeanimdatablock.TPAnimHashAttackLeftChargeCrouch = new MeleeAnimationSetDataBlock.AnimHash(){Name="Knife_Charge_Left_Start_Crouch"};
+                meleeanimdatablock.TPAnimHashAttackLeftChargeCrouch = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Charge_Left_Start_Crouch"};
                 meleeanimdatablock.TPAnimHashAttackLeftRelease = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Charge_Left_Release"};
                 meleeanimdatablock.TPAnimHashAttackLeftReleaseCrouch = new MeleeAnimationSetDataBlock.AnimHash(){Name="Bow_Charge_Left_Release_Crouch"};
                 meleeanimdatablock.name = "Bow";

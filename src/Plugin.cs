@@ -208,8 +208,7 @@ public class Plugin : BasePlugin
                 key.keyPlusOne = (ushort)netInfo.ENEMYAGENT;
                 pAgent preplicator = default;
                 preplicator.pRep = key;
-                preplicator.TryGet(out var agent);
-                hitenemy = agent.TryCast<EnemyAgent>();
+                if (preplicator.TryGet(out var agent)) { hitenemy = agent.TryCast<EnemyAgent>(); }
             }
 
             if (netInfo.STATUS == 0)
@@ -275,7 +274,7 @@ public class Plugin : BasePlugin
             if (netInfo.STATUS == 4)
             {
                 UnityEngine.Debug.Log($"RecurveBow - arrownet - attaching {component.PlayerName} arrow number {netInfo.ARROWINDEX} on to enemy..");
-                if (HasArrow(netInfo))
+                if (hitenemy != null && HasArrow(netInfo))
                 {
                     arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].hitagent = hitenemy;
                     arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].enemyhit = true;
@@ -293,6 +292,7 @@ public class Plugin : BasePlugin
                     Destroy(arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].arrowtip);
                     Destroy(arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].arrow);
                     Destroy(arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].gameObject);
+                    arrowinfo[netInfo.SLOT].Remove(netInfo.ARROWINDEX);
                 }
             }
 
@@ -436,7 +436,7 @@ public class Plugin : BasePlugin
             };
             bowanimset.FPSettleAnim = new()
             {
-                Name = "Bow_Settle"
+                Name = "Bow_settle"
             };
             bowanimset.FPRunAnim = new()
             {
@@ -452,11 +452,11 @@ public class Plugin : BasePlugin
             };
             bowanimset.FPChargeCancelAnimRight = new()
             {
-                Name = "bow_chargeup_cancel"
+                Name = "Bow_chargeup_cancel"
             };
             bowanimset.FPChargeCancelAnimLeft = new()
             {
-                Name = "bow_chargeup2_cancel"
+                Name = "Bow_chargeup2_cancel"
             };
             bowanimset.FPAttackMissRight = new()
             {
@@ -661,7 +661,7 @@ public class Plugin : BasePlugin
             };
             bowanimset.TPAnimHashIdle = new()
             {
-                Name = "Bow_idle",
+                Name = "Bow_Idle",
             };
             bowanimset.TPAnimHashIdleCrouch = new()
             {
@@ -681,7 +681,7 @@ public class Plugin : BasePlugin
             };
             bowanimset.TPAnimHashAttackLeftChargeCrouch = new()
             {
-                Name = "Knife_Charge_Left_Start_Crouch"
+                Name = "Bow_Charge_Left_Start_Crouch"
             };
             bowanimset.TPAnimHashAttackLeftRelease = new()
             {

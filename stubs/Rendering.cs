@@ -114,6 +114,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera current;
+        public static Camera main;
         public Ray ScreenPointToRay(Vector3 position) => new(transform.position, transform.forward);
     }
 }

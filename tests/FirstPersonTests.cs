@@ -20,7 +20,6 @@ public class FirstPersonTests
             Directory.CreateDirectory(Paths.ConfigPath);
             Directory.CreateDirectory(Path.Combine(root, "Assets", "RecurveBow"));
             File.Copy(Path.Combine("data", "silhouette.png"), Path.Combine(root, "Assets", "RecurveBow", "recurvebowcamo.png"));
-            File.Copy(Path.Combine("data", "silhouette.png"), Path.Combine(Paths.ConfigPath, "recurvebowcamo.png"));
             Bow.Fresh();
         }
         finally

@@ -32,6 +32,25 @@ public class ShootingTests
     }
 
     [Fact]
+    public void AShotAtOpenSkyWithNoCurrentCameraFliesAlongTheMainCamerasView()
+    {
+        Bow.Fresh();
+        Bow.Reload();
+        Host.Aim();
+        var camera = Camera.current;
+        Camera.current = null;
+        try
+        {
+            var arrow = Host.Release(Host.Draw());
+            Assert.True(Vector3.Dot(camera.transform.forward, arrow.direction) > 0.99f, $"flies along {arrow.direction}");
+        }
+        finally
+        {
+            Camera.current = camera;
+        }
+    }
+
+    [Fact]
     public void WithoutADrawOrWithFireLetGoTheGamesHeavyAttackRuns()
     {
         Bow.Fresh();

@@ -126,7 +126,7 @@ namespace RecurveBow {
         }
 
         public override void Load() {
-            new Harmony($"RecurveBow").PatchAll();
+            new Harmony("RecurveBow").PatchAll();
             NetworkAPI.RegisterEvent<BowNetInfo>(BowNetInfo.NetworkIdentity, RecurveBow.ReceiveBowNetInfo);
             NetworkAPI.RegisterEvent<ArrowNetInfo>(ArrowNetInfo.NetworkIdentity, RecurveBow.ReceiveArrowNetInfo);
             var RecurveBowObject = AddComponent<RecurveBow>();
@@ -146,8 +146,8 @@ namespace RecurveBow {
                 int index = 20;
                 for (int j = 0; j < PlayerManager.PlayerAgentsInLevel.Count; j++)
                 {
-                    PlayerAgent Player = PlayerManager.PlayerAgentsInLevel[j];
-                    if (sender == Player.m_replicator.OwningPlayer.Lookup) {
+                    PlayerAgent player = PlayerManager.PlayerAgentsInLevel[j];
+                    if (sender == player.m_replicator.OwningPlayer.Lookup) {
                         index = j;
                     }
                 }
@@ -164,14 +164,14 @@ namespace RecurveBow {
                 }
                 if (netInfo.ENEMYAGENT > 0)
                 {
-                    SNetStructs.pReplicator rep = new SNetStructs.pReplicator();
-                    rep.keyPlusOne = (ushort)netInfo.ENEMYAGENT;
-                    pAgent repag = new pAgent();
-                    repag.pRep= rep;
-                    Agents.Agent ag;
-                    if (repag.TryGet(out ag) && ag != null)
+                    SNetStructs.pReplicator key = new SNetStructs.pReplicator();
+                    key.keyPlusOne = (ushort)netInfo.ENEMYAGENT;
+                    pAgent preplicator = new pAgent();
+                    preplicator.pRep= key;
+                    Agents.Agent agent;
+                    if (preplicator.TryGet(out agent) && agent != null)
                     {
-                        enemyhit = ag.TryCast<EnemyAgent>();
+                        enemyhit = agent.TryCast<EnemyAgent>();
                     }
                 }
                 if (netInfo.STATUS == 0)
@@ -253,8 +253,8 @@ namespace RecurveBow {
                 int index = 20;
                 for (int j = 0; j < PlayerManager.PlayerAgentsInLevel.Count; j++)
                 {
-                    PlayerAgent Player = PlayerManager.PlayerAgentsInLevel[j];
-                    if (sender == Player.m_replicator.OwningPlayer.Lookup) {
+                    PlayerAgent player = PlayerManager.PlayerAgentsInLevel[j];
+                    if (sender == player.m_replicator.OwningPlayer.Lookup) {
                         index = j;
                     }
                 }
@@ -300,13 +300,13 @@ namespace RecurveBow {
                 gearpart.layer = LayerManager.LAYER_FIRST_PERSON_ITEM;
                 gearpart.transform.position = new Vector3(0, 1000, 0);
 
-                GameObject gametip = Instantiate(BowCreator.Build());
-                Destroy(gametip.GetComponent<Collider>());
-                gametip.layer = LayerManager.LAYER_FIRST_PERSON_ITEM;
-                gametip.name = "Handle_Bow_1";
-                gametip.transform.SetParent(gearpart.transform);
-                gametip.transform.localScale = new Vector3(0.6f, 1.5f, 0.3f);
-                gametip.hideFlags = HideFlags.HideAndDontSave;
+                GameObject gearpartobj = Instantiate(BowCreator.Build());
+                Destroy(gearpartobj.GetComponent<Collider>());
+                gearpartobj.layer = LayerManager.LAYER_FIRST_PERSON_ITEM;
+                gearpartobj.name = "Handle_Bow_1";
+                gearpartobj.transform.SetParent(gearpart.transform);
+                gearpartobj.transform.localScale = new Vector3(0.6f, 1.5f, 0.3f);
+                gearpartobj.hideFlags = HideFlags.HideAndDontSave;
                 AssetAPI.RegisterAsset("Assets/Teldenix/BowHandle.prefab", gearpart);
                 GearMeleeHandlePartDataBlock parthandle = GameDataBlockBase<GearMeleeHandlePartDataBlock>.AddNewBlock();
                 parthandle.name = "recurve_bow_handle";
@@ -571,11 +571,11 @@ namespace RecurveBow {
                 gearcategory.MeleeArchetype = archetype.persistentID;
                 gearcategory.name = "MeleeBow";
                 gearcatpid = gearcategory.persistentID;
-                string json = "{\"Ver\":1,\"Name\":\"Recurve Bow\",\"Packet\":{\"Comps\":{\"Length\":6,\"a\":{\"c\":2,\"v\":BLARGLE},\"b\":{\"c\":3,\"v\":161},\"c\":{\"c\":4,\"v\":ITEMFPS},\"d\":{\"c\":48,\"v\":GARGLE},\"e\":{\"c\":21,\"v\":13}},\"MatTrans\":{\"tDecalA\":{\"scale\":0.1},\"tDecalB\":{\"scale\":0.1},\"tPattern\":{\"scale\":0.1}},\"publicName\":{\"data\":\"Recurve Bow\"}}}";
+                string json = "{\"Ver\":1,\"Name\":\"Recurve Bow\",\"Packet\":{\"Comps\":{\"Length\":6,\"a\":{\"c\":2,\"v\":GEARCATEGORY},\"b\":{\"c\":3,\"v\":161},\"c\":{\"c\":4,\"v\":ITEMFPS},\"d\":{\"c\":48,\"v\":GEARPART},\"e\":{\"c\":21,\"v\":13}},\"MatTrans\":{\"tDecalA\":{\"scale\":0.1},\"tDecalB\":{\"scale\":0.1},\"tPattern\":{\"scale\":0.1}},\"publicName\":{\"data\":\"Recurve Bow\"}}}";
                 json = json.Replace("ITEMFPS", itemfpspid.ToString());
-                json = json.Replace("GARGLE", gearpid.ToString());
-                json = json.Replace("GURGLE", basepid.ToString());
-                json = json.Replace("BLARGLE", gearcatpid.ToString());
+                json = json.Replace("GEARPART", gearpid.ToString());
+                json = json.Replace("BASEITEM", basepid.ToString());
+                json = json.Replace("GEARCATEGORY", gearcatpid.ToString());
 
                 PlayerOfflineGearDataBlock extragear = new PlayerOfflineGearDataBlock{Type=eOfflineGearType.ExtraGear};
                 extragear.name = "Recurve Bow";

@@ -198,8 +198,8 @@ public class Plugin : BasePlugin
                 }
             }
             if (playerIndex == 20) { return; }
-            PlayerAgent component = PlayerManager.PlayerAgentsInLevel[playerIndex];
-            UnityEngine.Debug.Log($"RecurveBow - player {component.PlayerName} is sender {component.Sync.Replicator.OwningPlayer.Lookup} in slot {component.PlayerSlotIndex}");
+            PlayerAgent senderplayer = PlayerManager.PlayerAgentsInLevel[playerIndex];
+            UnityEngine.Debug.Log($"RecurveBow - player {senderplayer.PlayerName} is sender {senderplayer.Sync.Replicator.OwningPlayer.Lookup} in slot {senderplayer.PlayerSlotIndex}");
             if (!arrowinfo.ContainsKey(netInfo.SLOT)) { return; }
 
             if (netInfo.ENEMYAGENT > 0)
@@ -213,8 +213,8 @@ public class Plugin : BasePlugin
 
             if (netInfo.STATUS == 0)
             {
-                UnityEngine.Debug.Log($"RecurveBow - arrownet - player {component.PlayerName} sent an arrow swishhh (arrow {netInfo.ARROWINDEX} ) ..");
-                GameObject arrowparent = new GameObject($"Arrow_{component.PlayerName}_{netInfo.ARROWINDEX}")
+                UnityEngine.Debug.Log($"RecurveBow - arrownet - player {senderplayer.PlayerName} sent an arrow swishhh (arrow {netInfo.ARROWINDEX} ) ..");
+                GameObject arrowparent = new GameObject($"Arrow_{senderplayer.PlayerName}_{netInfo.ARROWINDEX}")
                 {
                     transform =
                     {
@@ -225,7 +225,7 @@ public class Plugin : BasePlugin
                 var arrowhandler = arrowparent.AddComponent<ArrowHandler>();
                 arrowhandler.position = netInfo.POSITION;
                 arrowhandler.direction = netInfo.DIRECTION;
-                arrowhandler.weapontp = component.gameObject.GetComponentInChildren<MeleeWeaponThirdPerson>();
+                arrowhandler.weapontp = senderplayer.gameObject.GetComponentInChildren<MeleeWeaponThirdPerson>();
                 arrowhandler.speed = netInfo.SPEED;
                 arrowhandler.arrowindex = netInfo.ARROWINDEX;
                 arrowhandler.Shoot();
@@ -234,7 +234,7 @@ public class Plugin : BasePlugin
 
             if (netInfo.STATUS == 2)
             {
-                UnityEngine.Debug.Log($"RecurveBow - arrownet - stopping {component.PlayerName} arrow number {netInfo.ARROWINDEX} ..");
+                UnityEngine.Debug.Log($"RecurveBow - arrownet - stopping {senderplayer.PlayerName} arrow number {netInfo.ARROWINDEX} ..");
                 if (HasArrow(netInfo))
                 {
                     arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].audio.Post(3762526143U, true);
@@ -247,7 +247,7 @@ public class Plugin : BasePlugin
 
             if (netInfo.STATUS == 3)
             {
-                UnityEngine.Debug.Log($"RecurveBow - arrownet - creating prop for {component.PlayerName} arrow number {netInfo.ARROWINDEX} ..");
+                UnityEngine.Debug.Log($"RecurveBow - arrownet - creating prop for {senderplayer.PlayerName} arrow number {netInfo.ARROWINDEX} ..");
                 if (HasArrow(netInfo))
                 {
                     Destroy(arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].arrow);
@@ -273,7 +273,7 @@ public class Plugin : BasePlugin
 
             if (netInfo.STATUS == 4)
             {
-                UnityEngine.Debug.Log($"RecurveBow - arrownet - attaching {component.PlayerName} arrow number {netInfo.ARROWINDEX} on to enemy..");
+                UnityEngine.Debug.Log($"RecurveBow - arrownet - attaching {senderplayer.PlayerName} arrow number {netInfo.ARROWINDEX} on to enemy..");
                 if (hitenemy != null && HasArrow(netInfo))
                 {
                     arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].hitagent = hitenemy;
@@ -286,7 +286,7 @@ public class Plugin : BasePlugin
 
             if (netInfo.STATUS == 5)
             {
-                UnityEngine.Debug.Log($"RecurveBow - arrownet - destroying {component} arrow number {netInfo.ARROWINDEX} ..");
+                UnityEngine.Debug.Log($"RecurveBow - arrownet - destroying {senderplayer} arrow number {netInfo.ARROWINDEX} ..");
                 if (HasArrow(netInfo))
                 {
                     Destroy(arrowinfo[netInfo.SLOT][netInfo.ARROWINDEX].arrowtip);
@@ -325,41 +325,41 @@ public class Plugin : BasePlugin
                 }
             }
             if (playerIndex == 20) { return; }
-            PlayerAgent component = PlayerManager.PlayerAgentsInLevel[playerIndex];
-            UnityEngine.Debug.Log($"RecurveBow - player {component.PlayerName} is sender {component.Sync.Replicator.OwningPlayer.Lookup} in slot {component.PlayerSlotIndex}");
+            PlayerAgent senderplayer = PlayerManager.PlayerAgentsInLevel[playerIndex];
+            UnityEngine.Debug.Log($"RecurveBow - player {senderplayer.PlayerName} is sender {senderplayer.Sync.Replicator.OwningPlayer.Lookup} in slot {senderplayer.PlayerSlotIndex}");
 
-            BowHandlerTP slot2b = component.gameObject.GetComponentInChildren<BowHandlerTP>();
-            slot2b.weapon.StopAnimationSequenceCoroutine();
-            slot2b.weapon.GetComponentInChildren<Animator>().enabled = false;
-            slot2b.inbackabs = netInfo.AMMOCOUNT;
+            BowHandlerTP bowhandler = senderplayer.gameObject.GetComponentInChildren<BowHandlerTP>();
+            bowhandler.weapon.StopAnimationSequenceCoroutine();
+            bowhandler.weapon.GetComponentInChildren<Animator>().enabled = false;
+            bowhandler.inbackabs = netInfo.AMMOCOUNT;
 
             if (netInfo.FUNC == 0)
             {
-                slot2b.reloadrunning = false;
-                slot2b.aimrunning = false;
-                slot2b.chargearrowrunning = false;
-                slot2b.shoverunning = false;
-                slot2b.StartIdle();
+                bowhandler.reloadrunning = false;
+                bowhandler.aimrunning = false;
+                bowhandler.chargearrowrunning = false;
+                bowhandler.shoverunning = false;
+                bowhandler.StartIdle();
             }
             if (netInfo.FUNC == 1)
             {
-                slot2b.StartReload();
+                bowhandler.StartReload();
             }
             if (netInfo.FUNC == 3)
             {
-                slot2b.StartAim();
+                bowhandler.StartAim();
             }
             if (netInfo.FUNC == 4)
             {
-                slot2b.StartChargeArrow();
+                bowhandler.StartChargeArrow();
             }
             if (netInfo.FUNC == 5)
             {
-                slot2b.StartReload();
+                bowhandler.StartReload();
             }
             if (netInfo.FUNC == 6)
             {
-                slot2b.clipabs = 0;
+                bowhandler.clipabs = 0;
             }
 
         }
@@ -382,13 +382,13 @@ public class Plugin : BasePlugin
             gearpartobj.transform.localScale = new Vector3(0.6f, 1.5f, 0.3f);
             gearpartobj.hideFlags = HideFlags.HideAndDontSave;
             AssetAPI.RegisterAsset("Assets/Teldenix/BowHandle.prefab", Plugin.gearpart);
-            GearMeleeHandlePartDataBlock cowpart = GameDataBlockBase<GearMeleeHandlePartDataBlock>.AddNewBlock();
-            cowpart.name = "recurve_bow_handle";
-            cowpart.General.Model = "Assets/Teldenix/BowHandle.prefab";
-            cowpart.General.GearCategoryFilter = 0U;
-            cowpart.General.AssetBundle = (AssetBundleName)160;
-            cowpart.General.BundleShard = (AssetBundleShard)9;
-            gearpid = cowpart.persistentID;
+            GearMeleeHandlePartDataBlock parthandle = GameDataBlockBase<GearMeleeHandlePartDataBlock>.AddNewBlock();
+            parthandle.name = "recurve_bow_handle";
+            parthandle.General.Model = "Assets/Teldenix/BowHandle.prefab";
+            parthandle.General.GearCategoryFilter = 0U;
+            parthandle.General.AssetBundle = (AssetBundleName)160;
+            parthandle.General.BundleShard = (AssetBundleShard)9;
+            gearpid = parthandle.persistentID;
 
             List<string> Animations = new();
             Animations.Add("Bow_Idle");
@@ -912,18 +912,18 @@ public class Plugin : BasePlugin
             bowcategory.name = "MeleeBow";
             gearcatpid = bowcategory.persistentID;
 
-            string jsonoffgear = "{\"Ver\":1,\"Name\":\"Recurve Bow\",\"Packet\":{\"Comps\":{\"Length\":6,\"a\":{\"c\":2,\"v\":BLARGLE},\"b\":{\"c\":3,\"v\":161},\"c\":{\"c\":4,\"v\":ITEMFPS},\"d\":{\"c\":48,\"v\":GARGLE},\"e\":{\"c\":21,\"v\":13}},\"MatTrans\":{\"tDecalA\":{\"scale\":0.1},\"tDecalB\":{\"scale\":0.1},\"tPattern\":{\"scale\":0.1}},\"publicName\":{\"data\":\"Recurve Bow\"}}}";
+            string jsonoffgear = "{\"Ver\":1,\"Name\":\"Recurve Bow\",\"Packet\":{\"Comps\":{\"Length\":6,\"a\":{\"c\":2,\"v\":GEARCATEGORY},\"b\":{\"c\":3,\"v\":161},\"c\":{\"c\":4,\"v\":ITEMFPS},\"d\":{\"c\":48,\"v\":GEARPART},\"e\":{\"c\":21,\"v\":13}},\"MatTrans\":{\"tDecalA\":{\"scale\":0.1},\"tDecalB\":{\"scale\":0.1},\"tPattern\":{\"scale\":0.1}},\"publicName\":{\"data\":\"Recurve Bow\"}}}";
             jsonoffgear = jsonoffgear.Replace("ITEMFPS", itemfpspid.ToString());
-            jsonoffgear = jsonoffgear.Replace("GARGLE", gearpid.ToString());
-            jsonoffgear = jsonoffgear.Replace("GURGLE", basepid.ToString());
-            jsonoffgear = jsonoffgear.Replace("BLARGLE", gearcatpid.ToString());
-            var offgearredux = new PlayerOfflineGearDataBlock
+            jsonoffgear = jsonoffgear.Replace("GEARPART", gearpid.ToString());
+            jsonoffgear = jsonoffgear.Replace("BASEITEM", basepid.ToString());
+            jsonoffgear = jsonoffgear.Replace("GEARCATEGORY", gearcatpid.ToString());
+            var offlinegear = new PlayerOfflineGearDataBlock
             {
                 Type = eOfflineGearType.Melee
             };
-            offgearredux.name = "Recurve Bow";
-            offgearredux.GearJSON = jsonoffgear;
-            GameDataBlockBase<PlayerOfflineGearDataBlock>.AddBlock(offgearredux, -1);
+            offlinegear.name = "Recurve Bow";
+            offlinegear.GearJSON = jsonoffgear;
+            GameDataBlockBase<PlayerOfflineGearDataBlock>.AddBlock(offlinegear, -1);
         }
 
         public RecurveBow() { }

@@ -55,7 +55,7 @@ public class StartupTests
         Assert.Equal(Plugin.gearcatpid, Host.GearComp(2));
         Assert.Equal(Plugin.itemfpspid, Host.GearComp(4));
         Assert.Equal(Plugin.gearpid, Host.GearComp(48));
-        foreach (var word in new[] { "BLARGLE", "GARGLE", "GURGLE", "ITEMFPS" })
+        foreach (var word in new[] { "GEARCATEGORY", "GEARPART", "BASEITEM", "ITEMFPS" })
             Assert.DoesNotContain(word, Host.OfflineGear().GearJSON);
     }
 

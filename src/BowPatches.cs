@@ -185,20 +185,20 @@ namespace RecurveBow
                     return true;
                 }
 
-                var handler1 = __instance.m_weapon.GetComponent<BowHandlerFP>();
+                var bowhandler = __instance.m_weapon.GetComponent<BowHandlerFP>();
 
-                if (handler1.arrowshouldfire == false)
+                if (bowhandler.arrowshouldfire == false)
                 {
                     return true;
                 }
 
-                GTFO.API.NetworkAPI.InvokeEvent<Plugin.BowNetInfo>("BowNetInfo", new Plugin.BowNetInfo(5, SNetwork.SNet.LocalPlayer.Session.playerSlotIndex, handler1.inbackabs), SNetwork.SNet_ChannelType.SteamP2PNormal);
+                GTFO.API.NetworkAPI.InvokeEvent<Plugin.BowNetInfo>(nameof(Plugin.BowNetInfo), new Plugin.BowNetInfo(5, SNetwork.SNet.LocalPlayer.Session.playerSlotIndex, bowhandler.inbackabs), SNetwork.SNet_ChannelType.SteamP2PNormal);
                 
                 
-                handler1.clipabs = 0;
-                handler1.inbackrel = (float)handler1.inbackabs / (float)handler1.inbackmax;
+                bowhandler.clipabs = 0;
+                bowhandler.inbackrel = (float)bowhandler.inbackabs / bowhandler.inbackmax;
                 
-                GuiManager.PlayerLayer.Inventory.SetSlotAmmo(Player.InventorySlot.GearMelee, 0, handler1.inbackabs, handler1.inbackrel);
+                GuiManager.PlayerLayer.Inventory.SetSlotAmmo(Player.InventorySlot.GearMelee, 0, bowhandler.inbackabs, bowhandler.inbackrel);
                 
                 RaycastHit hit;
                 
@@ -211,23 +211,23 @@ namespace RecurveBow
 
                 float speed = Mathf.Min((__instance.m_elapsed / __instance.m_weapon.MeleeAnimationData.MaxDamageChargeTime), 1f);
 
-                var arrowin = new GameObject("Arrow");
+                var arrowparent = new GameObject("Arrow");
 
-                var handler = arrowin.AddComponent<ArrowHandler>();
+                var arrowhandler = arrowparent.AddComponent<ArrowHandler>();
 
 
-                handler.position = handler1.arrow.transform.position;
-                handler.direction = (hit.point - handler.position).normalized;
-                handler.weapon = __instance.m_weapon;
-                handler.speed = speed;
-                handler.target = hit.point;
+                arrowhandler.position = bowhandler.arrow.transform.position;
+                arrowhandler.direction = (hit.point - arrowhandler.position).normalized;
+                arrowhandler.weapon = __instance.m_weapon;
+                arrowhandler.speed = speed;
+                arrowhandler.target = hit.point;
                 
 
 
                 
-                handler.Shoot();
+                arrowhandler.Shoot();
                 
-                handler1.arrow.gameObject.SetActive(false);
+                bowhandler.arrow.gameObject.SetActive(false);
                 
                 return false;
             }

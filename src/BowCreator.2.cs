@@ -74,7 +74,7 @@ class BowCreator : MonoBehaviour
 
         // Front vertices sit at x = 0.02 and back ones at 0.02 - 0.04 = -0.02, so the image is
         // laid out in y and z and the bow is 0.04 thick along x.
-        float zoffset = 0.02f;
+        float xoffset = 0.02f;
 
         // Triangle order relies on rowend enumerating in scan order. Rows with no end are never
         // visited, and a skipped row is bridged by the quads of its neighbours.
@@ -99,29 +99,29 @@ class BowCreator : MonoBehaviour
             // 1 3 2 0
 
             //1
-            vert.Add(new Vector3(zoffset, uvrow, ustart));
+            vert.Add(new Vector3(xoffset, uvrow, ustart));
             uv.Add(new Vector2(ustart, uvrow));
             //2
-            vert.Add(new Vector3(zoffset, uvrow, ustart));
+            vert.Add(new Vector3(xoffset, uvrow, ustart));
             uv.Add(new Vector2(ustart, uvrow));
             //3
-            vert.Add(new Vector3(zoffset, uvrow, uend));
+            vert.Add(new Vector3(xoffset, uvrow, uend));
             uv.Add(new Vector2(uend, uvrow));
             //4
-            vert.Add(new Vector3(zoffset, uvrow, uend));
+            vert.Add(new Vector3(xoffset, uvrow, uend));
             uv.Add(new Vector2(uend, uvrow));
 
             //6 6 7 5
             //5 7 6 4
             //5
-            vert.Add(new Vector3(zoffset - 0.04f, uvrow, ustart));
+            vert.Add(new Vector3(xoffset - 0.04f, uvrow, ustart));
             uv.Add(new Vector2(ustart, uvrow));
-            vert.Add(new Vector3(zoffset - 0.04f, uvrow, ustart));
+            vert.Add(new Vector3(xoffset - 0.04f, uvrow, ustart));
             uv.Add(new Vector2(ustart, uvrow));
             //7
-            vert.Add(new Vector3(zoffset - 0.04f, uvrow, uend));
+            vert.Add(new Vector3(xoffset - 0.04f, uvrow, uend));
             uv.Add(new Vector2(uend, uvrow));
-            vert.Add(new Vector3(zoffset - 0.04f, uvrow, uend));
+            vert.Add(new Vector3(xoffset - 0.04f, uvrow, uend));
             uv.Add(new Vector2(uend, uvrow));
 
         }
@@ -168,7 +168,7 @@ class BowCreator : MonoBehaviour
         Debug.Log($"RecurveBow - vertices {vert.Count} triangles {triangles.Count}");
 
         var meshFilt = item.AddComponent<MeshFilter>();
-        MeshRenderer mesh = item.AddComponent<MeshRenderer>();
+        MeshRenderer meshRend = item.AddComponent<MeshRenderer>();
 
         meshFilt.mesh.vertices = vert.ToArray();
         meshFilt.mesh.triangles = triangles.ToArray();
@@ -183,9 +183,9 @@ class BowCreator : MonoBehaviour
 
 
 
-        mesh.sharedMaterial = new Material(Shader.Find("GTFO/Standard"));
-        mesh.sharedMaterial.shader = Shader.Find("Cell/Player/CustomGearShader");
-        mesh.sharedMaterial.SetTexture("_MainTex", Texture2D.blackTexture);
+        meshRend.sharedMaterial = new Material(Shader.Find("GTFO/Standard"));
+        meshRend.sharedMaterial.shader = Shader.Find("Cell/Player/CustomGearShader");
+        meshRend.sharedMaterial.SetTexture("_MainTex", Texture2D.blackTexture);
 
 
 

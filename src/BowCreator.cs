@@ -69,11 +69,11 @@ namespace RecurveBow
             // minx and 6-7 the back at maxx. Each pair is duplicated so every face gets its own
             // vertex, and RecalculateNormals then gives hard edges instead of averaging across
             // corners.
-            foreach (var ikv in rowend)
+            foreach (var row in rowend)
             {
-                if (!rowstart.ContainsKey(ikv.Key))
+                if (!rowstart.ContainsKey(row.Key))
                 {
-                    UnityEngine.Debug.Log($"RecurveBow - rivi {ikv.Key} ei loydy");
+                    UnityEngine.Debug.Log($"RecurveBow - rivi {row.Key} ei loydy");
                 }
                 else
                 {
@@ -81,9 +81,9 @@ namespace RecurveBow
                     // posy = 345/693 - 0.5 ≈ -0.002, and a start at x=100 gives minx = 100/237 -
                     // 0.48 ≈ -0.058. Image width runs along local z, and the mesh is 0.04 thick
                     // along x, from 0.02 to -0.02.
-                    float posy = ikv.Key / textureScaleY - 0.5f;
-                    float minx = rowstart[ikv.Key] / textureScaleX - 0.48f;
-                    float maxx = rowend[ikv.Key] / textureScaleX - 0.48f;
+                    float posy = row.Key / textureScaleY - 0.5f;
+                    float minx = rowstart[row.Key] / textureScaleX - 0.48f;
+                    float maxx = rowend[row.Key] / textureScaleX - 0.48f;
                     vertices.Add(new Vector3(posx, posy, minx));
                     // UVs reuse these centred coordinates instead of 0..1 texture coordinates. The
                     // material below gets a black texture, so they never show the picture.

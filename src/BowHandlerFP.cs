@@ -32,7 +32,7 @@ namespace RecurveBow
 
         private Transform meleealign = new Transform();
 
-        private Texture2D bowpic2 = new Texture2D(512, 512);
+        private Texture2D camotexture = new Texture2D(512, 512);
 
         private GameObject sight;
 
@@ -62,12 +62,12 @@ namespace RecurveBow
             if (File.Exists(texpath))
             {
                 Debug.Log("RecurveBow - loading bow texture from file recurvebowcamo.png");
-                byte[] textdat = File.ReadAllBytes(texpath);
-                ImageConversion.LoadImage(bowpic2, textdat);
-                bowpic2.Apply();
-                DontDestroyOnLoad(bowpic2);
+                byte[] buffer = File.ReadAllBytes(texpath);
+                ImageConversion.LoadImage(camotexture, buffer);
+                camotexture.Apply();
+                DontDestroyOnLoad(camotexture);
             }
-            bowpic2.hideFlags = HideFlags.HideAndDontSave;
+            camotexture.hideFlags = HideFlags.HideAndDontSave;
         }
 
         public void BeginGame()
@@ -86,11 +86,11 @@ namespace RecurveBow
             plr = weapon.Owner;
             Debug.Log("RecurveBow - fp we are here..");
 
-            foreach (Transform ff in weapon.GetComponentsInChildren<Transform>())
+            foreach (Transform child in weapon.GetComponentsInChildren<Transform>())
             {
-                if (ff.name == "melee_align")
+                if (child.name == "melee_align")
                 {
-                    meleealign = ff;
+                    meleealign = child;
                 }
             }
 
@@ -108,7 +108,7 @@ namespace RecurveBow
             string texturepath = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
             if (File.Exists(texturepath))
             {
-                weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", bowpic2);
+                weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", camotexture);
             }
             else
             {
@@ -144,7 +144,7 @@ namespace RecurveBow
             handarrow.transform.localEulerAngles = new Vector3(325, 62, 130);
             handarrow.transform.localPosition = new Vector3(0f, 0f, 0f);
 
-            inbackrel = (float)inbackabs / (float)inbackmax;
+            inbackrel = (float)inbackabs / inbackmax;
             GuiManager.PlayerLayer.Inventory.SetSlotAmmo(InventorySlot.GearMelee, 0, inbackabs, inbackrel);
             started = true;
         }
@@ -369,7 +369,7 @@ namespace RecurveBow
             Vector3 newaligneul = new Vector3(333, 334, 258);
             Vector3 newpos = new Vector3(0.22f, 0.145f, -0.37f);
             Vector3 neweul = new Vector3(24f, 92f, 333f);
-            plr.FPSCamera.OverrideFieldOfView((float)weapon.ItemFPSData.ItemCameraFOVZoom);
+            plr.FPSCamera.OverrideFieldOfView(weapon.ItemFPSData.ItemCameraFOVZoom);
             float starttime = Time.time;
             bool animdone = false;
             while (true)
@@ -447,7 +447,7 @@ namespace RecurveBow
             {
                 if (weapon.CurrentStateName == eMeleeWeaponState.ChargeAttackWindup || weapon.CurrentStateName == eMeleeWeaponState.ChargeAttackKeep || InputMapper.GetButtonKeyMouse(InputAction.Shove, eFocusState.FPS) == true)
                 {
-                    NetworkAPI.InvokeEvent(nameof(Plugin.BowNetInfo), new Plugin.BowNetInfo((int)0, SNet.LocalPlayer.Session.playerSlotIndex, inbackabs), SNet_ChannelType.GameNonCritical);
+                    NetworkAPI.InvokeEvent(nameof(Plugin.BowNetInfo), new Plugin.BowNetInfo(0, SNet.LocalPlayer.Session.playerSlotIndex, inbackabs), SNet_ChannelType.GameNonCritical);
                     weapon.ChangeState(eMeleeWeaponState.CarryUnheld);
                     nextanim = "Idle";
                     animneedsbreak = true;
@@ -593,7 +593,7 @@ namespace RecurveBow
                 inbackabs -= 1;
             }
             clipabs = 1;
-            inbackrel = (float)inbackabs / (float)inbackmax;
+            inbackrel = (float)inbackabs / inbackmax;
             GuiManager.PlayerLayer.Inventory.SetSlotAmmo(InventorySlot.GearMelee, 1, inbackabs, inbackrel);
             reloadrunning = false;
             sendinfo(2);

@@ -55,7 +55,7 @@ namespace RecurveBow
         /// Camouflage texture, filled in Awake only when the image file exists; otherwise it stays
         /// a blank 512 by 512 texture and is still applied to the quiver.
         /// </summary>
-        Texture2D bowpic2 = new(512, 512);
+        Texture2D camotexture = new(512, 512);
         public GameObject arrow;
         public GameObject knife;
         public GameObject handarrow;
@@ -114,11 +114,11 @@ namespace RecurveBow
             if (File.Exists(bowTexturePath)) {
                 Debug.Log("RecurveBow - loading bow texture from file recurvebowcamo.png");
                 byte[] buffer = File.ReadAllBytes(bowTexturePath);
-                ImageConversion.LoadImage(bowpic2, buffer);
-                bowpic2.Apply();
-                DontDestroyOnLoad(bowpic2);
+                ImageConversion.LoadImage(camotexture, buffer);
+                camotexture.Apply();
+                DontDestroyOnLoad(camotexture);
             }
-            bowpic2.hideFlags = HideFlags.HideAndDontSave;
+            camotexture.hideFlags = HideFlags.HideAndDontSave;
         }
         /// <summary>
         /// Sets up every third-person part and must run before Update or any Start method, since
@@ -155,7 +155,7 @@ namespace RecurveBow
             // The collider that CreatePrimitive adds is removed so the quiver takes no part in
             // physics.
             Destroy(quiver.GetComponentInChildren<Collider>());
-            quiver.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", bowpic2);
+            quiver.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", camotexture);
             quiver.transform.SetParent(backpackalign);
             quiver.transform.localEulerAngles = Vector3.zero;
             quiver.transform.localPosition = new Vector3(0.1f, 0.1f, 0.1f);
@@ -244,7 +244,7 @@ namespace RecurveBow
             string bowTexturePath = Path.Combine(BepInEx.Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
             if (File.Exists(bowTexturePath))
             {
-                weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", bowpic2);
+                weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", camotexture);
             }
             if (!File.Exists(bowTexturePath))
             {
@@ -504,8 +504,8 @@ namespace RecurveBow
 
 
 
-            var grippos = weapon.LeftHandGripTrans.localPosition;
-            var grip2pos = weapon.LeftHandGripTrans.localEulerAngles; var maorigpos = weapon.transform.localPosition; var maorigeul = weapon.transform.localEulerAngles; var gripPos = weapon.RightHandGripTrans.localPosition; var gripEul = weapon.RightHandGripTrans.localEulerAngles;
+            var origpos = weapon.transform.localPosition;
+            var origeul = weapon.transform.localEulerAngles;
 
             var timerun = Time.time;
             var animcomplete = false;
@@ -523,8 +523,8 @@ namespace RecurveBow
                 if (progress < 1.0f)
                 {
                     // Animate the bow back towards the aiming reticle
-                    weapon.transform.localPosition = Vector3.Lerp(maorigpos, new Vector3(0.06f, 0f, 0.63f), progress);
-                    weapon.transform.localEulerAngles = Vector3.Lerp(maorigeul, new Vector3(-7, 355, 335), progress);
+                    weapon.transform.localPosition = Vector3.Lerp(origpos, new Vector3(0.06f, 0f, 0.63f), progress);
+                    weapon.transform.localEulerAngles = Vector3.Lerp(origeul, new Vector3(-7, 355, 335), progress);
 
 
                 }
@@ -590,7 +590,6 @@ namespace RecurveBow
 
             float progress = 0;
             var origpos = weapon.RightHandGripTrans.localPosition;
-            var origeul = weapon.RightHandGripTrans.localEulerAngles;
             var arroworigpos = arrow.transform.localPosition;
             float timerun = UnityEngine.Time.time;
             var animcomplete = false;
@@ -676,7 +675,7 @@ namespace RecurveBow
             timerun = UnityEngine.Time.time;
             // The return move starts from wherever the reach ended.
             var newpos = weapon.RightHandGripTrans.localPosition;
-            var newpos2 = weapon.RightHandGripTrans.localEulerAngles; weapon.RightHandGripTrans.localEulerAngles = origeul;
+            weapon.RightHandGripTrans.localEulerAngles = origeul;
             while (animcomplete == false)
             {
                 // Process animation progress towards target positions

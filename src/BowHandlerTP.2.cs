@@ -29,7 +29,7 @@ internal class BowHandlerTP : MonoBehaviour
     private float shoveTime = 0f;
     private Transform meleealign = new Transform();
     public int clipabs;
-    private Texture2D bowpic2 = new Texture2D(512, 512);
+    private Texture2D camotexture = new Texture2D(512, 512);
     public float inbackrel = 0f;
     public bool aimrunning = false;
     public bool reloadrunning = false;
@@ -60,163 +60,157 @@ internal class BowHandlerTP : MonoBehaviour
 
     private void Awake()
     {
-        string text = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
-        if (File.Exists(text))
+        string bowTexturePath = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
+        if (File.Exists(bowTexturePath))
         {
             Debug.Log("RecurveBow - loading bow texture from file recurvebowcamo.png");
-            byte[] data = File.ReadAllBytes(text);
-            ImageConversion.LoadImage(bowpic2, data);
-            bowpic2.Apply();
-            DontDestroyOnLoad(bowpic2);
+            byte[] buffer = File.ReadAllBytes(bowTexturePath);
+            ImageConversion.LoadImage(camotexture, buffer);
+            camotexture.Apply();
+            DontDestroyOnLoad(camotexture);
         }
-        bowpic2.hideFlags = HideFlags.HideAndDontSave;
+        camotexture.hideFlags = HideFlags.HideAndDontSave;
     }
     public void BeginGame()
     {
         Debug.Log("recurvebow - bowhandlertp trying to start..");
-        this.weapon = ((Component)this).gameObject.GetComponent<MeleeWeaponThirdPerson>();
-        if ((Object)this.weapon == (Object)null)
+        this.weapon = this.gameObject.GetComponent<MeleeWeaponThirdPerson>();
+        if (this.weapon == null)
         {
             Debug.Log("recurvebow - tp weapon null");
             return;
         }
-        this.plr = ((Item)this.weapon).Owner;
+        this.plr = this.weapon.Owner;
         Debug.Log("RecurveBow - tp we are here..");
-        Transform[] componentsInChildren = ((Component)((Item)this.weapon).Owner.AnimatorBody).GetComponentsInChildren<Transform>();
-        foreach (Transform val in componentsInChildren)
+        foreach (Transform item in this.weapon.Owner.AnimatorBody.GetComponentsInChildren<Transform>())
         {
-            if (((Object)val).name.Contains("MeleeWeaponSlot_bp"))
+            if (item.name.Contains("MeleeWeaponSlot_bp"))
             {
-                this.backpackalign = ((Component)val).transform;
+                this.backpackalign = item.transform;
             }
         }
         this.quiver = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-        ((Object)this.quiver).name = "RecurveBow_Quiver";
-        Object.Destroy((Object)(object)this.quiver.GetComponentInChildren<Collider>());
-        ((Renderer)this.quiver.GetComponent<MeshRenderer>()).material.SetTexture("_MainTex", (Texture)(object)bowpic2);
+        this.quiver.name = "RecurveBow_Quiver";
+        Object.Destroy(this.quiver.GetComponentInChildren<Collider>());
+        this.quiver.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", camotexture);
         this.quiver.transform.SetParent(this.backpackalign);
         this.quiver.transform.localEulerAngles = Vector3.zero;
         this.quiver.transform.localPosition = new Vector3(0.1f, 0.1f, 0.1f);
         this.quiver.transform.localScale = new Vector3(0.1f, 0.3f, 0.1f);
-        ((Item)this.weapon).Owner.m_movingCuller.CullBucket.AddRenderer((Renderer)this.quiver.GetComponentInChildren<MeshRenderer>());
-        int num = 0;
-        for (float num2 = -0.14f; num2 < 0.15f; num2 += 0.14f)
+        this.weapon.Owner.m_movingCuller.CullBucket.AddRenderer(this.quiver.GetComponentInChildren<MeshRenderer>());
+        int backpackammoindex = 0;
+        for (float iX = -0.14f; iX < 0.15f; iX += 0.14f)
         {
-            for (float num3 = -0.14f; num3 < 0.15f; num3 += 0.14f)
+            for (float iZ = -0.14f; iZ < 0.15f; iZ += 0.14f)
             {
-                GameObject val2 = Object.Instantiate<GameObject>(ArrowHandler.Build(true));
-                val2.GetComponentInChildren<Collider>().enabled = false;
-                ((Renderer)val2.GetComponentInChildren<MeshRenderer>()).sharedMaterial.SetTexture("_MainTex", (Texture)(object)Texture2D.grayTexture);
-                ((Object)val2.transform).name = "BackPackArrow";
-                val2.transform.SetParent(this.quiver.transform);
-                val2.transform.localScale = new Vector3(0.05f, 1.2f, 0.05f);
-                val2.transform.localPosition = new Vector3(num2, 0.5f, num3);
-                val2.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
-                this.backpackammo[num] = val2;
-                num++;
+                GameObject arrowNew = Object.Instantiate<GameObject>(ArrowHandler.Build(true));
+                arrowNew.GetComponentInChildren<Collider>().enabled = false;
+                arrowNew.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", Texture2D.grayTexture);
+                arrowNew.transform.name = "BackPackArrow";
+                arrowNew.transform.SetParent(this.quiver.transform);
+                arrowNew.transform.localScale = new Vector3(0.05f, 1.2f, 0.05f);
+                arrowNew.transform.localPosition = new Vector3(iX, 0.5f, iZ);
+                arrowNew.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
+                this.backpackammo[backpackammoindex] = arrowNew;
+                backpackammoindex++;
             }
         }
-        Transform[] componentsInChildren2 = ((Component)this).GetComponentsInChildren<Transform>();
-        foreach (Transform val3 in componentsInChildren2)
+        foreach (Transform t in this.GetComponentsInChildren<Transform>())
         {
-            if (((Object)val3).name == "Bow_GripAlign")
+            if (t.name == "Bow_GripAlign")
             {
-                this.meleealign = val3;
+                this.meleealign = t;
             }
         }
         Debug.Log("recurvebow - bowhandlertp trying to find head to attach to..");
-        Transform[] componentsInChildren3 = ((Component)((Item)this.weapon).Owner.AnimatorBody).GetComponentsInChildren<Transform>();
-        foreach (Transform val4 in componentsInChildren3)
+        foreach (Transform item in this.weapon.Owner.AnimatorBody.GetComponentsInChildren<Transform>())
         {
-            if (((Object)val4).name == "Head")
+            if (item.name == "Head")
             {
-                this.head = val4;
+                this.head = item;
             }
         }
-        Transform[] componentsInChildren4 = ((Component)this.weapon).GetComponentsInChildren<Transform>();
-        foreach (Transform val5 in componentsInChildren4)
+        foreach (Transform item in this.weapon.GetComponentsInChildren<Transform>())
         {
-            if (((Object)val5).name == "RightHand")
+            if (item.name == "RightHand")
             {
-                this.righthand = val5;
+                this.righthand = item;
             }
         }
-        Transform[] componentsInChildren5 = ((Component)this.weapon).GetComponentsInChildren<Transform>();
-        foreach (Transform val6 in componentsInChildren5)
+        foreach (Transform item in this.weapon.GetComponentsInChildren<Transform>())
         {
-            if (((Object)val6).name == "LeftHand")
+            if (item.name == "LeftHand")
             {
-                this.lefthand = val6;
+                this.lefthand = item;
             }
         }
-        if ((Object)this.righthand != (Object)null)
+        if (this.righthand != null)
         {
             this.righthand.localPosition = new Vector3(0.04f, 0.1f, -0.23f);
             this.righthand.localEulerAngles = new Vector3(281f, 11f, 97f);
         }
-        if ((Object)this.lefthand != (Object)null)
+        if (this.lefthand != null)
         {
             this.lefthand.localPosition = new Vector3(0f, -0.08f, -0.1f);
             this.lefthand.localEulerAngles = new Vector3(285f, 264f, 176f);
         }
-        if ((Object)this.head != (Object)null)
+        if (this.head != null)
         {
-            ((Component)this.weapon).transform.SetParent(this.head);
+            this.weapon.transform.SetParent(this.head);
         }
-        ((Component)this.weapon).transform.localPosition = new Vector3(0.06f, -0.2f, 0.63f);
-        ((Component)this.weapon).transform.localEulerAngles = new Vector3(13f, 347f, 300f);
-        ((ItemEquippable)this.weapon).GearPartHolder.SightPart.transform.localScale = new Vector3(1f, 1f, 1f);
-        ((ItemEquippable)this.weapon).GearPartHolder.SightPart.transform.localPosition = new Vector3(0f, 0.1f, 0f);
-        ((ItemEquippable)this.weapon).GearPartHolder.SightPart.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
-        ((Behaviour)((Component)this.weapon).GetComponentInChildren<Animator>()).enabled = false;
-        ((ItemEquippable)this.weapon).StopAnimationSequenceCoroutine();
-        string text = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
-        if (File.Exists(text))
+        this.weapon.transform.localPosition = new Vector3(0.06f, -0.2f, 0.63f);
+        this.weapon.transform.localEulerAngles = new Vector3(13f, 347f, 300f);
+        this.weapon.GearPartHolder.SightPart.transform.localScale = new Vector3(1f, 1f, 1f);
+        this.weapon.GearPartHolder.SightPart.transform.localPosition = new Vector3(0f, 0.1f, 0f);
+        this.weapon.GearPartHolder.SightPart.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
+        this.weapon.GetComponentInChildren<Animator>().enabled = false;
+        this.weapon.StopAnimationSequenceCoroutine();
+        string bowTexturePath = Path.Combine(Paths.ConfigPath, "../Assets/RecurveBow/recurvebowcamo.png");
+        if (File.Exists(bowTexturePath))
         {
-            ((Renderer)((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>()).sharedMaterial.SetTexture("_MainTex", (Texture)(object)bowpic2);
+            this.weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", camotexture);
         }
-        if (!File.Exists(text))
+        if (!File.Exists(bowTexturePath))
         {
             Debug.Log("RecurveBow - cant find bow texture");
         }
-        GameObject loadedAsset = GTFO.API.AssetAPI.GetLoadedAsset<GameObject>("Assets/AssetPrefabs/Items/Gear/Parts/Melee/Heads/Head_Knife_1.prefab");
-        this.knife = Object.Instantiate<GameObject>(loadedAsset);
-        ((Object)this.knife).name = "Bow_Knife_Attachment";
-        this.knife.transform.parent = ((Component)((ItemEquippable)weapon).GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>()).gameObject.transform;
+        GameObject knifePrefab = GTFO.API.AssetAPI.GetLoadedAsset<GameObject>("Assets/AssetPrefabs/Items/Gear/Parts/Melee/Heads/Head_Knife_1.prefab");
+        this.knife = Object.Instantiate<GameObject>(knifePrefab);
+        this.knife.name = "Bow_Knife_Attachment";
+        this.knife.transform.parent = weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().gameObject.transform;
         this.knife.transform.localPosition = new Vector3(0f, 0f, 0f);
         this.knife.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
         this.knife.transform.localScale = new Vector3(1f, 1.5f, 1.5f);
-        GameObject gameObject = ((Component)this.knife.GetComponentInChildren<MeshRenderer>()).gameObject;
-        gameObject.transform.localScale = new Vector3(0.5f, 0.2f, 1.2f);
-        gameObject.transform.localPosition = new Vector3(0f, 0.035f, 0f);
-        gameObject.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
-        gameObject.layer = LayerManager.LAYER_THIRD_PERSON_ITEM;
+        GameObject mesh = this.knife.GetComponentInChildren<MeshRenderer>().gameObject;
+        mesh.transform.localScale = new Vector3(0.5f, 0.2f, 1.2f);
+        mesh.transform.localPosition = new Vector3(0f, 0.035f, 0f);
+        mesh.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
+        mesh.layer = LayerManager.LAYER_THIRD_PERSON_ITEM;
         this.arrow = Object.Instantiate(ArrowHandler.Build(true));
-        this.arrow.transform.parent = ((Component)((ItemEquippable)weapon).GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>()).gameObject.transform;
+        this.arrow.transform.parent = weapon.GearPartHolder.MeleeHandlePart.GetComponentInChildren<MeshRenderer>().gameObject.transform;
         this.arrow.transform.localScale = new Vector3(0.008f, 1.2f, 0.005f);
         this.arrow.transform.localEulerAngles = new Vector3(90f, 0f, 0f);
         this.arrow.transform.localPosition = new Vector3(-0.03f, 0.03f, 0.81f);
-        ((Renderer)this.arrow.GetComponentInChildren<MeshRenderer>()).sharedMaterial.SetTexture("_MainTex", (Texture)(object)Texture2D.grayTexture);
+        this.arrow.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", Texture2D.grayTexture);
         this.arrow.gameObject.SetActive(false);
-        Transform val7 = new Transform();
-        Transform[] componentsInChildren6 = ((Component)((Item)this.weapon).Owner.AnimatorBody).GetComponentsInChildren<Transform>();
-        foreach (Transform val8 in componentsInChildren6)
+        Transform handtrans = new Transform();
+        foreach (Transform t in this.weapon.Owner.AnimatorBody.GetComponentsInChildren<Transform>())
         {
-            if (((Object)val8).name == "RightIndex1")
+            if (t.name == "RightIndex1")
             {
-                val7 = val8;
+                handtrans = t;
             }
         }
         this.handarrow = Object.Instantiate<GameObject>(ArrowHandler.Build(true));
-        this.handarrow.transform.parent = val7;
+        this.handarrow.transform.parent = handtrans;
         this.handarrow.transform.localEulerAngles = new Vector3(325f, 62f, 130f);
         this.handarrow.transform.localPosition = new Vector3(0f, 0f, 0f);
         this.handarrow.gameObject.SetActive(false);
-        ((Item)this.weapon).Owner.SyncIK.SetRightArmTarget(this.righthand);
-        ((Item)this.weapon).Owner.SyncIK.SetRightArmWeight(1f);
-        ((Item)this.weapon).Owner.SyncIK.SetLeftArmTarget(this.lefthand);
-        ((Item)this.weapon).Owner.SyncIK.SetLeftArmWeight(1f);
-        this.inbackrel = (float)this.inbackabs / (float)this.inbackmax;
+        this.weapon.Owner.SyncIK.SetRightArmTarget(this.righthand);
+        this.weapon.Owner.SyncIK.SetRightArmWeight(1f);
+        this.weapon.Owner.SyncIK.SetLeftArmTarget(this.lefthand);
+        this.weapon.Owner.SyncIK.SetLeftArmWeight(1f);
+        this.inbackrel = (float)this.inbackabs / this.inbackmax;
         this.started = true;
     }
 
@@ -227,29 +221,29 @@ internal class BowHandlerTP : MonoBehaviour
         {
             this.arrow.SetActive(true);
         }
-        if ((Object)this.righthand != (Object)null)
+        if (this.righthand != null)
         {
             this.righthand.localPosition = new Vector3(0.04f, 0.1f, -0.23f);
             this.righthand.localEulerAngles = new Vector3(281f, 11f, 97f);
         }
-        if ((Object)this.lefthand != (Object)null)
+        if (this.lefthand != null)
         {
             this.lefthand.localPosition = new Vector3(0f, -0.03f, -0.1f);
             this.lefthand.localEulerAngles = new Vector3(285f, 264f, 176f);
         }
-        if ((Object)this.head != (Object)null)
+        if (this.head != null)
         {
-            ((Component)this.weapon).transform.SetParent(this.head);
+            this.weapon.transform.SetParent(this.head);
         }
-        ((Component)this.weapon).transform.localPosition = new Vector3(0.06f, -0.2f, 0.63f);
-        ((Component)this.weapon).transform.localEulerAngles = new Vector3(13f, 347f, 300f);
-        ((Behaviour)((Component)this.weapon).GetComponentInChildren<Animator>()).enabled = false;
-        ((ItemEquippable)this.weapon).StopAnimationSequenceCoroutine();
-        ((Item)this.weapon).Owner.SyncIK.SetRightArmTarget(this.righthand);
-        ((Item)this.weapon).Owner.SyncIK.SetRightArmWeight(1f);
-        ((Item)this.weapon).Owner.SyncIK.SetLeftArmTarget(this.lefthand);
-        ((Item)this.weapon).Owner.SyncIK.SetLeftArmWeight(1f);
-        ((Behaviour)((Item)this.weapon).Owner.SyncIK.m_rightArmIK).enabled = true;
+        this.weapon.transform.localPosition = new Vector3(0.06f, -0.2f, 0.63f);
+        this.weapon.transform.localEulerAngles = new Vector3(13f, 347f, 300f);
+        this.weapon.GetComponentInChildren<Animator>().enabled = false;
+        this.weapon.StopAnimationSequenceCoroutine();
+        this.weapon.Owner.SyncIK.SetRightArmTarget(this.righthand);
+        this.weapon.Owner.SyncIK.SetRightArmWeight(1f);
+        this.weapon.Owner.SyncIK.SetLeftArmTarget(this.lefthand);
+        this.weapon.Owner.SyncIK.SetLeftArmWeight(1f);
+        this.weapon.Owner.SyncIK.m_rightArmIK.enabled = true;
     }
 
     private void Update()
@@ -258,28 +252,28 @@ internal class BowHandlerTP : MonoBehaviour
         {
             return;
         }
-        Vector3 vector = ((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.position + ((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.up * 0.7f;
-        vector += -(((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.forward * 0.11f);
-        Vector3 dest = ((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.position - ((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.forward * 0.11f;
-        Vector3 vector2 = ((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.position - ((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.up * 0.7f;
-        vector2 += -(((ItemEquippable)this.weapon).GearPartHolder.MeleeHandlePart.transform.forward * 0.11f);
-        if ((Object)((Item)this.weapon).Owner.Inventory.WieldedItem != (Object)this.weapon)
+        Vector3 left = this.weapon.GearPartHolder.MeleeHandlePart.transform.position + this.weapon.GearPartHolder.MeleeHandlePart.transform.up * 0.7f;
+        left += -(this.weapon.GearPartHolder.MeleeHandlePart.transform.forward * 0.11f);
+        Vector3 forward = this.weapon.GearPartHolder.MeleeHandlePart.transform.position - this.weapon.GearPartHolder.MeleeHandlePart.transform.forward * 0.11f;
+        Vector3 right = this.weapon.GearPartHolder.MeleeHandlePart.transform.position - this.weapon.GearPartHolder.MeleeHandlePart.transform.up * 0.7f;
+        right += -(this.weapon.GearPartHolder.MeleeHandlePart.transform.forward * 0.11f);
+        if (this.weapon.Owner.Inventory.WieldedItem != this.weapon)
         {
             this.knife.SetActive(false);
             this.arrow.SetActive(false);
-            DebugDraw3D.DrawCone(vector, dest, 0.005f, Color.blue, 0f, "");
-            DebugDraw3D.DrawCone(vector2, dest, 0.005f, Color.blue, 0f, "");
+            DebugDraw3D.DrawCone(left, forward, 0.005f, Color.blue, 0f, "");
+            DebugDraw3D.DrawCone(right, forward, 0.005f, Color.blue, 0f, "");
             return;
         }
         if (this.reloadrunning)
         {
-            DebugDraw3D.DrawCone(vector, ((Component)this.righthand).transform.position, 0.005f, Color.blue, 0f, "");
-            DebugDraw3D.DrawCone(vector2, ((Component)this.righthand).transform.position, 0.005f, Color.blue, 0f, "");
+            DebugDraw3D.DrawCone(left, this.righthand.transform.position, 0.005f, Color.blue, 0f, "");
+            DebugDraw3D.DrawCone(right, this.righthand.transform.position, 0.005f, Color.blue, 0f, "");
         }
         if (!this.reloadrunning)
         {
-            DebugDraw3D.DrawCone(vector, dest, 0.005f, Color.blue, 0f, "");
-            DebugDraw3D.DrawCone(vector2, dest, 0.005f, Color.blue, 0f, "");
+            DebugDraw3D.DrawCone(left, forward, 0.005f, Color.blue, 0f, "");
+            DebugDraw3D.DrawCone(right, forward, 0.005f, Color.blue, 0f, "");
         }
     }
 
@@ -293,7 +287,7 @@ internal class BowHandlerTP : MonoBehaviour
         {
             for (int i = 0; i < 10; i++)
             {
-                if ((Object)this.backpackammo[i] != (Object)null)
+                if (this.backpackammo[i] != null)
                 {
                     this.backpackammo[i].SetActive(false);
                 }
@@ -303,7 +297,7 @@ internal class BowHandlerTP : MonoBehaviour
         {
             for (int j = 1; j <= 10; j++)
             {
-                if ((Object)this.backpackammo[j - 1] == (Object)null)
+                if (this.backpackammo[j - 1] == null)
                 {
                     continue;
                 }
@@ -317,7 +311,7 @@ internal class BowHandlerTP : MonoBehaviour
                 }
             }
         }
-        if (!((Object)((Item)this.weapon).Owner.Inventory.WieldedItem != (Object)this.weapon))
+        if (!(this.weapon.Owner.Inventory.WieldedItem != this.weapon))
         {
             if (this.clipabs <= 0)
             {
@@ -337,8 +331,8 @@ internal class BowHandlerTP : MonoBehaviour
     public IEnumerator AnimIdle()
     {
         Debug.Log("RecurveBow - tpidle coroutine");
-        ((Component)this.weapon).transform.localPosition = new Vector3(0.06f, -0.2f, 0.63f);
-        ((Component)this.weapon).transform.localEulerAngles = new Vector3(13f, 347f, 300f);
+        this.weapon.transform.localPosition = new Vector3(0.06f, -0.2f, 0.63f);
+        this.weapon.transform.localEulerAngles = new Vector3(13f, 347f, 300f);
         this.arrow.transform.localPosition = new Vector3(-0.03f, 0.03f, 0.81f);
         this.righthand.localPosition = new Vector3(0.04f, 0.1f, -0.23f);
         yield return null;
@@ -353,12 +347,10 @@ internal class BowHandlerTP : MonoBehaviour
         this.animrunning = true;
         this.animneedsbreak = false;
         float progress = 0f;
-        Vector3 origposlh = ((Item)weapon).LeftHandGripTrans.localPosition;
-        Vector3 originrotlh = ((Item)weapon).LeftHandGripTrans.localEulerAngles;
-        Vector3 origpos = ((Component)weapon).transform.localPosition;
-        Vector3 origrot = ((Component)weapon).transform.localEulerAngles;
-        Vector3 origposrh = ((Item)weapon).RightHandGripTrans.localPosition;
-        Vector3 origrotrh = ((Item)weapon).RightHandGripTrans.localEulerAngles;
+        Vector3 origposlh = weapon.LeftHandGripTrans.localPosition;
+        Vector3 origrotlh = weapon.LeftHandGripTrans.localEulerAngles;
+        Vector3 origpos = weapon.transform.localPosition;
+        Vector3 origrot = weapon.transform.localEulerAngles;
         float starttime = Time.time;
         bool animdone = false;
         this.prevstate = eMeleeWeaponState.Idle;
@@ -375,10 +367,10 @@ internal class BowHandlerTP : MonoBehaviour
             }
             if (progress < 1f)
             {
-                ((Component)weapon).transform.localPosition = Vector3.Lerp(origpos, new Vector3(0.06f, 0.0f, 0.63f), progress);
-                ((Component)weapon).transform.localEulerAngles = Vector3.Lerp(origrot, new Vector3(353f, 355f, 335f), progress);
-                ((Item)weapon).LeftHandGripTrans.localPosition = Vector3.Lerp(origposlh, new Vector3(0.22f, 0.145f, -0.37f), progress);
-                ((Item)weapon).LeftHandGripTrans.localEulerAngles = Vector3.Lerp(originrotlh, new Vector3(24f, 92f, 333f), progress);
+                weapon.transform.localPosition = Vector3.Lerp(origpos, new Vector3(0.06f, 0.0f, 0.63f), progress);
+                weapon.transform.localEulerAngles = Vector3.Lerp(origrot, new Vector3(353f, 355f, 335f), progress);
+                weapon.LeftHandGripTrans.localPosition = Vector3.Lerp(origposlh, new Vector3(0.22f, 0.145f, -0.37f), progress);
+                weapon.LeftHandGripTrans.localEulerAngles = Vector3.Lerp(origrotlh, new Vector3(24f, 92f, 333f), progress);
             }
             yield return null;
         }
@@ -395,10 +387,10 @@ internal class BowHandlerTP : MonoBehaviour
         this.shoveTime = Time.time;
         this.meleealign.transform.localPosition = new Vector3(0.14f, 0.3f, -0.1f);
         this.meleealign.transform.localEulerAngles = new Vector3(335f, 340f, 216f);
-        ((Item)weapon).LeftHandGripTrans.localPosition = new Vector3(0.11f, 0.3f, -0.19f);
-        ((Item)weapon).LeftHandGripTrans.localEulerAngles = new Vector3(42f, 92f, 333f);
-        ((Item)weapon).RightHandGripTrans.localPosition = new Vector3(0.17f, 0.13f, -0.15f);
-        ((Item)weapon).RightHandGripTrans.localEulerAngles = new Vector3(36f, 64f, 327f);
+        weapon.LeftHandGripTrans.localPosition = new Vector3(0.11f, 0.3f, -0.19f);
+        weapon.LeftHandGripTrans.localEulerAngles = new Vector3(42f, 92f, 333f);
+        weapon.RightHandGripTrans.localPosition = new Vector3(0.17f, 0.13f, -0.15f);
+        weapon.RightHandGripTrans.localEulerAngles = new Vector3(36f, 64f, 327f);
 
         yield return new WaitForSeconds(0.25f);
         this.nextanim = "Idle";
@@ -426,8 +418,7 @@ internal class BowHandlerTP : MonoBehaviour
         this.animrunning = true;
         this.animneedsbreak = false;
         float progress = 0f;
-        Vector3 origposrh = ((Item)weapon).RightHandGripTrans.localPosition;
-        Vector3 origrotrh = ((Item)weapon).RightHandGripTrans.localEulerAngles;
+        Vector3 origposrh = weapon.RightHandGripTrans.localPosition;
         Vector3 arrowpos = this.arrow.transform.localPosition;
         float starttime = Time.time;
         bool animdone = false;
@@ -445,7 +436,7 @@ internal class BowHandlerTP : MonoBehaviour
             }
             if (progress < 1f)
             {
-                ((Item)weapon).RightHandGripTrans.localPosition = Vector3.Lerp(origposrh, new Vector3(0.04f, 0.1f, -0.63f), progress);
+                weapon.RightHandGripTrans.localPosition = Vector3.Lerp(origposrh, new Vector3(0.04f, 0.1f, -0.63f), progress);
                 arrow.transform.localPosition = Vector3.Lerp(arrowpos, new Vector3(-0.03f, 0.03f, -0.39f), progress);
             }
             yield return null;
@@ -460,8 +451,8 @@ internal class BowHandlerTP : MonoBehaviour
         this.reloadrunning = true;
         Debug.Log("RecurveBow - tp reload coroutine");
         float progress = 0f;
-        Vector3 origpos = ((Item)weapon).RightHandGripTrans.localPosition;
-        Vector3 origeul = ((Item)weapon).RightHandGripTrans.localEulerAngles;
+        Vector3 origpos = weapon.RightHandGripTrans.localPosition;
+        Vector3 origeul = weapon.RightHandGripTrans.localEulerAngles;
         float starttime = Time.time;
         bool animdone = false;
         while (!animdone)
@@ -477,8 +468,8 @@ internal class BowHandlerTP : MonoBehaviour
             }
             if (progress < 1f)
             {
-                ((Transform)((Item)weapon).RightHandGripTrans).transform.localPosition = Vector3.Lerp(origpos, new Vector3(1.04f, -0.1f, 1.47f), progress);
-                ((Transform)((Item)weapon).RightHandGripTrans).transform.localEulerAngles = Vector3.Lerp(origeul, new Vector3(36f, 90f, 327f), progress);
+                weapon.RightHandGripTrans.transform.localPosition = Vector3.Lerp(origpos, new Vector3(1.04f, -0.1f, 1.47f), progress);
+                weapon.RightHandGripTrans.transform.localEulerAngles = Vector3.Lerp(origeul, new Vector3(36f, 90f, 327f), progress);
             }
             yield return null;
         }
@@ -487,8 +478,8 @@ internal class BowHandlerTP : MonoBehaviour
         animdone = false;
         progress = 0f;
         starttime = Time.time;
-        Vector3 newpos = ((Item)weapon).RightHandGripTrans.localPosition;
-        Vector3 neweul = ((Item)weapon).RightHandGripTrans.localEulerAngles;
+        Vector3 newpos = weapon.RightHandGripTrans.localPosition;
+        Vector3 neweul = weapon.RightHandGripTrans.localEulerAngles;
         while (!animdone)
         {
             if (progress < 1f)
@@ -503,8 +494,8 @@ internal class BowHandlerTP : MonoBehaviour
 
             if (progress < 1f)
             {
-                ((Item)weapon).RightHandGripTrans.localPosition = Vector3.Lerp(newpos, new Vector3(-0.26f, 0f, -0.53f), progress);
-                ((Item)weapon).RightHandGripTrans.localEulerAngles = Vector3.Lerp(neweul, new Vector3(36f, 64f, 327f), progress);
+                weapon.RightHandGripTrans.localPosition = Vector3.Lerp(newpos, new Vector3(-0.26f, 0f, -0.53f), progress);
+                weapon.RightHandGripTrans.localEulerAngles = Vector3.Lerp(neweul, new Vector3(36f, 64f, 327f), progress);
             }
             yield return null;
         }
@@ -516,7 +507,7 @@ internal class BowHandlerTP : MonoBehaviour
             this.inbackabs += -1;
         }
         this.clipabs = 1;
-        this.inbackrel = (float)inbackabs / (float)inbackmax;
+        this.inbackrel = (float)inbackabs / inbackmax;
         this.reloadrunning = false;
         yield return null;
     }
